@@ -1,10 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using Gw2Api;
 using Gw2Api.WvWMatches;
 using Gw2ApiStub;
@@ -97,7 +97,7 @@ namespace Gw2Api.Tests
         }
 
         [Fact]
-        public async Task ACaptureIsAnUpdateAndARecentChange()
+        public void ACaptureIsAnUpdateAndARecentChange()
         {
             WvWApi api = Gw2ApiFactory.WvWApi;
             api.GetMatchup("2-1");
@@ -106,17 +106,20 @@ namespace Gw2Api.Tests
 
             string file = Path.Combine(_stub.DataFolder, "match_details", "2-1.json");
             File.WriteAllText(file, File.ReadAllText(file).Replace("{\"id\":9,\"owner\":\"Red\"}", "{\"id\":9,\"owner\":\"Green\"}"));
-            TaskCompletionSource<List<BaseDiff>> update = new TaskCompletionSource<List<BaseDiff>>();
-            BaseApi.UpdateHandler handler = diffs => { if (diffs.Count > 0) update.TrySetResult(diffs); };
+            BlockingCollection<List<BaseDiff>> updates = new BlockingCollection<List<BaseDiff>>();
+            BaseApi.UpdateHandler handler = updates.Add;
             api.Update += handler;
             api.AddMatchupToRefreshList("2-1");
             api.SetAutoUpdate(true);
-            Task done = await Task.WhenAny(update.Task, Task.Delay(TimeSpan.FromSeconds(20)));
+            List<BaseDiff> capture, next;
+            Assert.True(updates.TryTake(out capture, TimeSpan.FromSeconds(20)));
+            // The next poll sees no change, and Update is raised all the same.
+            Assert.True(updates.TryTake(out next, TimeSpan.FromSeconds(20)));
             api.Update -= handler;
 
-            Assert.Same(update.Task, done);
             // Only the objective whose owner changed makes a diff.
-            WvWObjectiveDiff diff = Assert.IsType<WvWObjectiveDiff>(Assert.Single(await update.Task));
+            WvWObjectiveDiff diff = Assert.IsType<WvWObjectiveDiff>(Assert.Single(capture));
+            Assert.Empty(next);
             Assert.Equal(("2-1", 9, "Green"), (diff.matchupId, diff.objectiveId, diff.to));
             Assert.Equal(WvWFactions.Green, api.GetObjectiveOwner("2-1", 9));
             Assert.Contains(diff, api.GetAllChangesInLast5Mins());
