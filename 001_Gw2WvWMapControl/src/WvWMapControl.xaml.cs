@@ -48,6 +48,10 @@ namespace Gw2WvWMapControl
                 // countdown.
                 _timer.Interval = new TimeSpan(0, 0, 1);
                 _timer.Start();
+                // Leaving the window stops the timer and the api's updates, which would otherwise
+                // keep this control alive and repainting. Coming back starts both again.
+                Unloaded += (sender, e) => { _timer.Stop(); if (null != WvWApi) WvWApi.Update -= HandleUpdate; };
+                Loaded += (sender, e) => { _timer.Start(); if (null != WvWApi) { WvWApi.Update -= HandleUpdate; WvWApi.Update += HandleUpdate; } };
             }
         }
 
@@ -259,7 +263,7 @@ namespace Gw2WvWMapControl
                     default:
                         break;
                 }
-                if (fiveMinuteChanges.Select(d => d.objectiveId).Contains(objectiveId))
+                if (fiveMinuteChanges.Where(d => d.matchupId == WvWMatchup).Select(d => d.objectiveId).Contains(objectiveId))
                 {
                     // The key is the owner key plus a suffix, so "Brush-R" + "-RI-1" gives
                     // "Brush-R-RI-1".
