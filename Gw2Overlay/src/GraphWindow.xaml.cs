@@ -36,8 +36,8 @@ namespace Gw2Overlay
             // Pressing the left button hides the owner's status tooltip. Releasing it shows the
             // tooltip again and pushes this window's state to the owner, because the window may
             // have been dragged.
-            MouseLeftButtonDown += (param0, param1) => _ow.SetShowStatusTooltip(false);
-            MouseLeftButtonUp += (param0, param1) =>
+            MouseLeftButtonDown += (sender, e) => _ow.SetShowStatusTooltip(false);
+            MouseLeftButtonUp += (sender, e) =>
             {
                 _ow.SetShowStatusTooltip(true);
                 _ow.UpdateInfo(this);
@@ -96,7 +96,6 @@ namespace Gw2Overlay
                 System.Windows.Controls.MenuItem menuItem2 = new System.Windows.Controls.MenuItem();
                 menuItem2.Header = w;
                 menuItem2.Click += new RoutedEventHandler(WorldClick);
-                var match = WvWApiInstance.GetMatchupByWorldName(w);
                 var worldid = wna.GetWorldIdFromName(w);
                 // The world id, not the display name, is stored so that WorldClick can record it
                 // as the server.
@@ -106,12 +105,12 @@ namespace Gw2Overlay
 
             foreach (var v in TtsService.Instance.GetInstalledVoices())
             {
-                var v2 = v.VoiceInfo;
+                var voiceInfo = v.VoiceInfo;
                 System.Windows.Controls.MenuItem menuItem3 = new System.Windows.Controls.MenuItem();
-                menuItem3.Header = v2.Name;
+                menuItem3.Header = voiceInfo.Name;
                 menuItem3.Click += new RoutedEventHandler(SystemVoiceClick);
                 // The voice name is kept in the tag and later passed to SelectVoice.
-                menuItem3.Tag = v2.Name;
+                menuItem3.Tag = voiceInfo.Name;
                 submenu3.Items.Add(menuItem3);
             }
         }
@@ -161,8 +160,8 @@ namespace Gw2Overlay
 
         private void SoundClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             AudioNotification result = AudioNotification.None;
             // Matching is case-sensitive. A tag that does not exactly equal a member name leaves
             // the current setting unchanged, and the same applies in the handlers below.
@@ -175,8 +174,8 @@ namespace Gw2Overlay
 
         private void NamingClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             NamingConvention result = NamingConvention.Names;
             if (Enum.TryParse(tagValue, false, out result))
             {
@@ -187,8 +186,8 @@ namespace Gw2Overlay
 
         private void SpokenNamesClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             SpokenWorldNames result = SpokenWorldNames.Names;
             if (Enum.TryParse(tagValue, false, out result))
             {
@@ -199,8 +198,8 @@ namespace Gw2Overlay
 
         private void SpeakMapNamesClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             SpeakMapNames result = SpeakMapNames.Auto;
             if (Enum.TryParse(tagValue, false, out result))
             {
@@ -211,8 +210,8 @@ namespace Gw2Overlay
 
         private void SystemVoiceClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             voice = tagValue;
             TtsService.Instance.SelectVoice(tagValue);
             _ow.UpdateInfo(this);
@@ -239,8 +238,8 @@ namespace Gw2Overlay
 
         private void MatchClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var tagValue = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var tagValue = item.Tag.ToString();
             wvWMapControl1.WvWMatchup = tagValue;
             // Choosing a matchup directly clears any world chosen through "Matchup by World".
             server = null;
@@ -250,8 +249,8 @@ namespace Gw2Overlay
         private void WorldClick(object sender, RoutedEventArgs e)
         {
             var wna = Gw2ApiFactory.WorldNameApi;
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var name = param2.Tag.ToString();
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var name = item.Tag.ToString();
             server = name;
             // The tag holds a world id, which is turned back into a name so the matchup can be
             // looked up. This throws if no matchup contains that world.
@@ -261,10 +260,10 @@ namespace Gw2Overlay
 
         private void ResizeClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
+            var item = (System.Windows.Controls.MenuItem)sender;
             // Enum.Parse also accepts a numeric string, so Tag "300" gives the value 300 even
             // without a matching member name. The window then becomes 300 x 300.
-            var result = (GraphWindowSizes)Enum.Parse(typeof(GraphWindowSizes), param2.Tag.ToString(), true);
+            var result = (GraphWindowSizes)Enum.Parse(typeof(GraphWindowSizes), item.Tag.ToString(), true);
             this.Width = (int)result;
             this.Height = (int)result;
             _ow.UpdateInfo(this);
@@ -272,11 +271,10 @@ namespace Gw2Overlay
 
         private void TransparentClick(object sender, RoutedEventArgs e)
         {
-            var param2 = (System.Windows.Controls.MenuItem)sender;
-            var opacity = Convert.ToInt32(param2.Tag.ToString());
+            var item = (System.Windows.Controls.MenuItem)sender;
+            var opacity = Convert.ToInt32(item.Tag.ToString());
             // A Tag of "80" gives opacity 0.8.
-            var result = opacity / 100.0;
-            this.Opacity = result;
+            this.Opacity = opacity / 100.0;
             _ow.UpdateInfo(this);
         }
 
