@@ -44,8 +44,8 @@ namespace Gw2WvWMapControl
 
             // Every other target type scales values[0] by a single number, so "0.1" on 500 gives
             // 50.
-            double perscentage = System.Convert.ToDouble(parameter, usCulture);
-            double result = System.Convert.ToDouble(values[0], usCulture) * perscentage;
+            double percentage = System.Convert.ToDouble(parameter, usCulture);
+            double result = System.Convert.ToDouble(values[0], usCulture) * percentage;
             System.Diagnostics.Debug.WriteLine("Double:" + result);
             return result;
         }

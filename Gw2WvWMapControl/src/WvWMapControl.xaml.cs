@@ -224,7 +224,7 @@ namespace Gw2WvWMapControl
             GetLogicalChildCollection(this, foundElements);
             foreach (Shape shape in foundElements)
             {
-                System.Diagnostics.Debug.WriteLine("Tag:" + ((Shape)shape).Tag + ", Width:" + ((Shape)shape).ActualWidth + ", Height:" + ((Shape)shape).ActualHeight);
+                System.Diagnostics.Debug.WriteLine("Tag:" + shape.Tag + ", Width:" + shape.ActualWidth + ", Height:" + shape.ActualHeight);
             }
 
             if( null == WvWApi || WvWMatchup == null || WvWMatchup.Length == 0 )
@@ -302,7 +302,7 @@ namespace Gw2WvWMapControl
 
                 // Ignore objectives we don't have map data for
                 Gw2Api.WvWObjective objProps = Gw2Api.WvWApi.GetObjectivePropertyById(diff.objectiveId);
-                if (objProps == null || (objProps != null && objProps.map != WvWMap)) continue;
+                if (objProps == null || objProps.map != WvWMap) continue;
 
                 // Neutral, Red, Blue, Green 
                 string brushName;
